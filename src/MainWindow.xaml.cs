@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using GeometryExtensions;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using System.Xml.Linq;
