@@ -789,7 +789,8 @@ namespace editor
             }
 
             // In delete mode, every line and head attached to the block is removed from the group
-            // it was added to, and then the block itself is removed.
+            // it was added to and from the list of the block at its other end, and then the block
+            // itself is removed.
             if (Convert.ToBoolean(this.delete.IsChecked))
             {
                  
@@ -813,6 +814,7 @@ namespace editor
                                 connectors.Children.Remove(test_tt2.StartLines[i].streamGeometryDoubleTouch);
                             }
                             this.connectors.Children.Remove(test_tt2.StartLines[i].streamGeometry);
+                            (test_tt2.StartLines[i].endConrolRes.Content as TextBlockRect)?.EndLines.Remove(test_tt2.StartLines[i]);
                         }
 
                         for (int i = 0; i < test_tt2.EndLines.Count; i++)
@@ -829,6 +831,7 @@ namespace editor
                                 connectors.Children.Remove(test_tt2.EndLines[i].streamGeometryDoubleTouch);
                             }
                             this.connectors.Children.Remove(test_tt2.EndLines[i].streamGeometry);
+                            (test_tt2.EndLines[i].statrtConrolRes.Content as TextBlockRect)?.StartLines.Remove(test_tt2.EndLines[i]);
                         }
                         canvas1.Children.Remove(contentControl);
                     }
