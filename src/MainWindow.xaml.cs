@@ -112,7 +112,7 @@ namespace editor
             connectors.Children.Add(testL.streamGeometry);
             ((TextBlockRect)MyTestControl[4].Content).LinkTo((TextBlockRect)MyTestControl[1].Content, testL);
 
-            testL = new ArrowGeometry(new Point(Canvas.GetLeft(MyTestControl[2]) + 10 , Canvas.GetTop(MyTestControl[4]) + 30), new Point(Canvas.GetLeft(MyTestControl[4]) + (MyTestControl[4].Width - 10), Canvas.GetTop(MyTestControl[4]) + (MyTestControl[4].Height - 10)), System.Windows.Media.FillRule.Nonzero);
+            testL = new ArrowGeometry(new Point(Canvas.GetLeft(MyTestControl[2]) + 10 , Canvas.GetTop(MyTestControl[2]) + 30), new Point(Canvas.GetLeft(MyTestControl[4]) + (MyTestControl[4].Width - 10), Canvas.GetTop(MyTestControl[4]) + (MyTestControl[4].Height - 10)), System.Windows.Media.FillRule.Nonzero);
             testL.typeArrow = "Arrow";
             connectors.Children.Add(testL.lineGeometry);
             connectors.Children.Add(testL.streamGeometry);
@@ -370,7 +370,7 @@ namespace editor
                 if (ArrowT != null)
                 {
                     var Node = new XElement("Geometry",
-                                new XElement("typeArrow", ArrowT),
+                                new XElement("typeArrow", canvas1.Children.OfType<ContentControl>().Select(c => c.Content as TextBlockRect).Where(t => t != null).SelectMany(t => t.StartLines).Where(a => a.lineGeometry == ArrowT).Select(a => a.typeArrow).FirstOrDefault()),
                                 new XElement("StartPointX", ArrowT.StartPoint.X), 
                                 new XElement("StartPointY", ArrowT.StartPoint.Y), 
                                 new XElement("EndPointX", ArrowT.EndPoint.X), 
@@ -383,7 +383,7 @@ namespace editor
         }
 
         /// <summary>
-        /// Save the contents of the canvas to a bitmap file
+        /// Save the contents of the canvas to a PNG file
         /// </summary>
         /// <param name="surface"></param>
         /// <param name="filename"></param>
@@ -411,8 +411,8 @@ namespace editor
             // Create a file stream for saving image
             using (FileStream outStream = new FileStream(filename, FileMode.Create))
             {
-                // Use bmp encoder for our data
-                BmpBitmapEncoder encoder = new BmpBitmapEncoder();
+                // Use png encoder for our data
+                PngBitmapEncoder encoder = new PngBitmapEncoder();
                 // push the rendered bitmap to it
                 encoder.Frames.Add(BitmapFrame.Create(renderBitmap));
                 // save the data to the stream
@@ -443,7 +443,7 @@ namespace editor
         }
 
         /// <summary>
-        /// Loads the chosen file. Exceptions from parsing are not caught here.
+        /// Loads the chosen file. Errors are shown in a message box.
         /// </summary>
         private void ElementOpenFromFile(object sender, RoutedEventArgs e)
         {
@@ -452,16 +452,20 @@ namespace editor
             OFD.Filter = "files (*.avg)|*.avg|files (*.)|*.*";
             if (OFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                LoadFile(OFD.FileName);
+                try
+                {
+                    LoadFile(OFD.FileName);
+                }
+                catch (System.Exception error)
+                {
+                    System.Windows.Forms.MessageBox.Show("Error: Could not read file from disk. Original error: " + error.Message);
+                }
             }
         }
 
         //Загрузка файла
         void LoadFile(string name_F)
         {
-            // The canvas is cleared before reading, so a file that fails to parse still leaves an
-            // empty canvas.
-            ClearCanvasandConnectors();
             XDocument xDoc;
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             // DTDs are refused and there is no resolver, so the file cannot pull in external
@@ -472,6 +476,9 @@ namespace editor
             {
                 xDoc = XDocument.Load(reader);
             }
+            // The canvas is cleared only after the file has parsed as XML, so a file that is not
+            // XML leaves the current diagram in place.
+            ClearCanvasandConnectors();
             // This is a deferred query. Each foreach reruns it over the same document, so both
             // passes see the same blocks in the same order.
             var query =

@@ -74,9 +74,7 @@ namespace editor
                         minDeltaHorizontal = Math.Min(e.HorizontalChange, designerItem.ActualWidth - designerItem.MinWidth);
                         Canvas.SetLeft(designerItem, Canvas.GetLeft(designerItem) + transformOrigin.X * minDeltaHorizontal);
                         designerItem.Width -= minDeltaHorizontal;
-                        // The line shift uses transformOrigin.Y even though this is the horizontal
-                        // case.
-                        SetLinePoints(designerItem, 1 * transformOrigin.Y * minDeltaHorizontal, 0, HandledPoint, "left", WidthHeight);
+                        SetLinePoints(designerItem, 1 * transformOrigin.X * minDeltaHorizontal, 0, HandledPoint, "left", WidthHeight);
                         break;
                     case System.Windows.HorizontalAlignment.Right:
                         HandledPoint = new Point(Canvas.GetLeft(designerItem), Canvas.GetTop(designerItem));
@@ -89,7 +87,7 @@ namespace editor
                         minDeltaHorizontal = Math.Min(-e.HorizontalChange, designerItem.ActualWidth - designerItem.MinWidth);
                         Canvas.SetLeft(designerItem, Canvas.GetLeft(designerItem) + minDeltaHorizontal * transformOrigin.X);
                         designerItem.Width -= minDeltaHorizontal;
-                        SetLinePoints(designerItem, -1 * transformOrigin.Y * minDeltaHorizontal, 0, HandledPoint, "right", WidthHeight);
+                        SetLinePoints(designerItem, -1 * transformOrigin.X * minDeltaHorizontal, 0, HandledPoint, "right", WidthHeight);
 
                         break;
                     default:

@@ -26,10 +26,11 @@ namespace editor
         /// </summary>
         public void load_all(string name_File) {
             XmlSerializer xml = new XmlSerializer(typeof(Save));
-            FileStream fs = new FileStream(name_File,FileMode.Open);
-            Save _Save = (Save)xml.Deserialize(fs);
-            List_L_Rectan = _Save.List_L_Rectan;
-            fs.Close();
+            using (FileStream fs = new FileStream(name_File,FileMode.Open))
+            {
+                Save _Save = (Save)xml.Deserialize(fs);
+                List_L_Rectan = _Save.List_L_Rectan;
+            }
         }
 
 
