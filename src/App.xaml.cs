@@ -5,7 +5,7 @@ namespace editor
     /// <summary>
     /// Interaction logic for App.xaml
     /// </summary>
-    public partial class App : System.Windows.Application
+    public partial class App : Application
     {
     }
 }
