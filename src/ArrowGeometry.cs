@@ -31,8 +31,8 @@ namespace editor
         public LineGeometry lineGeometry;
         public StreamGeometry streamGeometry;
         public StreamGeometry streamGeometryDoubleTouch;
-        public System.Windows.Controls.ContentControl statrtConrolRes;
-        public System.Windows.Controls.ContentControl endConrolRes;
+        public System.Windows.Controls.ContentControl startControl;
+        public System.Windows.Controls.ContentControl endControl;
 
         public string lineGeometryStartPosition;
         public string lineGeometryEndPosition;

@@ -193,7 +193,7 @@ namespace editor
         /// Removes any open label editor from the canvas. The loop starts at 1 because child 0 is a
         /// Path.
         /// </summary>
-        void DelteTextBoxs()
+        void DeleteTextBoxes()
         {
             for (int i = canvas1.Children.Count, j = 1; j < i; j++)
             {
@@ -224,7 +224,7 @@ namespace editor
         private void textBlock_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             DeselectAll();
-            DelteTextBoxs();
+            DeleteTextBoxes();
             
             redactor = new TextBlockRect();
             // The block is remembered here because the KeyDown handler only receives the TextBox
@@ -717,7 +717,7 @@ namespace editor
                 if (e.Source.GetType() == typeof(System.Windows.Controls.ContentControl))
                 {
                     DeselectAll();
-                    DelteTextBoxs();
+                    DeleteTextBoxes();
                     var control = e.Source as System.Windows.Controls.Control;
                     Selector.SetIsSelected(control, true);
                     // A press on an item in cursor mode selects only that item and closes any open
@@ -729,7 +729,7 @@ namespace editor
                 if (e.Source.GetType() == typeof(System.Windows.Controls.Canvas))
                 {
                     DeselectAll();
-                    DelteTextBoxs();
+                    DeleteTextBoxes();
                 }
             }
 
@@ -821,7 +821,7 @@ namespace editor
                                 connectors.Children.Remove(test_tt2.StartLines[i].streamGeometryDoubleTouch);
                             }
                             this.connectors.Children.Remove(test_tt2.StartLines[i].streamGeometry);
-                            (test_tt2.StartLines[i].endConrolRes.Content as TextBlockRect)?.EndLines.Remove(test_tt2.StartLines[i]);
+                            (test_tt2.StartLines[i].endControl.Content as TextBlockRect)?.EndLines.Remove(test_tt2.StartLines[i]);
                         }
 
                         for (int i = 0; i < test_tt2.EndLines.Count; i++)
@@ -838,7 +838,7 @@ namespace editor
                                 connectors.Children.Remove(test_tt2.EndLines[i].streamGeometryDoubleTouch);
                             }
                             this.connectors.Children.Remove(test_tt2.EndLines[i].streamGeometry);
-                            (test_tt2.EndLines[i].statrtConrolRes.Content as TextBlockRect)?.StartLines.Remove(test_tt2.EndLines[i]);
+                            (test_tt2.EndLines[i].startControl.Content as TextBlockRect)?.StartLines.Remove(test_tt2.EndLines[i]);
                         }
                         canvas1.Children.Remove(contentControl);
                     }
@@ -946,31 +946,31 @@ namespace editor
         private void delete_Checked(object sender, RoutedEventArgs e)
         {
             DeselectAll();
-            DelteTextBoxs();
+            DeleteTextBoxes();
         }
 
         private void Arrow_Checked(object sender, RoutedEventArgs e)
         {
             DeselectAll();
-            DelteTextBoxs();
+            DeleteTextBoxes();
         }
 
         private void ArrowDash_Checked(object sender, RoutedEventArgs e)
         {
             DeselectAll();
-            DelteTextBoxs();
+            DeleteTextBoxes();
         }
 
         private void ArrowDoubleTouch_Checked(object sender, RoutedEventArgs e)
         {
             DeselectAll();
-            DelteTextBoxs();
+            DeleteTextBoxes();
         }
 
         private void Comentary_Checked(object sender, RoutedEventArgs e)
         {
             DeselectAll();
-            DelteTextBoxs();
+            DeleteTextBoxes();
         }
     }
 }

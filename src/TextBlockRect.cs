@@ -104,11 +104,11 @@ namespace editor
 
             // The boxes are stored on the arrow so later layout passes and IsLinked can find both
             // ends without searching.
-            arrowMyGeometry.statrtConrolRes = this.ParentMy;
+            arrowMyGeometry.startControl = this.ParentMy;
             Point pPositionRect = new Point(Canvas.GetLeft(this.ParentMy), Canvas.GetTop(this.ParentMy));
             double controlWidth = this.ParentMy.ActualWidth;
             double controlHeight = this.ParentMy.ActualHeight;
-            arrowMyGeometry.lineGeometry.StartPoint = CulculatePoint(
+            arrowMyGeometry.lineGeometry.StartPoint = CalculatePoint(
                 pPositionRect,
                 controlWidth,
                 controlHeight,
@@ -117,8 +117,8 @@ namespace editor
                 );
 
 
-            arrowMyGeometry.endConrolRes = target.ParentMy;
-            arrowMyGeometry.lineGeometry.EndPoint = CulculatePoint(
+            arrowMyGeometry.endControl = target.ParentMy;
+            arrowMyGeometry.lineGeometry.EndPoint = CalculatePoint(
                 new Point(Canvas.GetLeft(target.ParentMy), Canvas.GetTop(target.ParentMy)),
                 target.ParentMy.ActualWidth,
                 target.ParentMy.ActualHeight,
@@ -160,7 +160,7 @@ namespace editor
         }       
         
         /*Вычислить оптимальные координаты присоединения линии к вершине*/
-        private Point CulculatePoint(Point pPositionRect, double controlWidth, double controlHeight, LineGeometryMy lineGeometry, ref string position)
+        private Point CalculatePoint(Point pPositionRect, double controlWidth, double controlHeight, LineGeometryMy lineGeometry, ref string position)
         {
             Point newStartPoint = new Point();
             Vector normal = lineGeometry.EndPoint - lineGeometry.StartPoint;
@@ -281,9 +281,9 @@ namespace editor
         }
         
         /*Изменить позиции линий, связанных с вершиной, если запонения линии при присоединении другой вершины изменилось*/
-        internal void setLinePoints(double endWith, double endHeight, Point HandledPoint, string position, Point WidthHeight)
+        internal void setLinePoints(double endWidth, double endHeight, Point HandledPoint, string position, Point WidthHeight)
         {            
-            // summ chooses the direction of the shift per arrow: 1 moves by (endWith, endHeight),
+            // summ chooses the direction of the shift per arrow: 1 moves by (endWidth, endHeight),
             // -1 moves the other way, 0 leaves the point where it is. It depends on which edge
             // changed (position) and which edge the arrow sits on.
             double summ = 1;
@@ -340,7 +340,7 @@ namespace editor
                 }
                 // Only StartPoint is shifted here; the other end and the stored edge names are
                 // left as they are until UpdateLayoutMyArrow runs.
-                StartLines[j].lineGeometry.StartPoint = new Point(StartLines[j].lineGeometry.StartPoint.X + summ * endWith, StartLines[j].lineGeometry.StartPoint.Y + summ * endHeight);                
+                StartLines[j].lineGeometry.StartPoint = new Point(StartLines[j].lineGeometry.StartPoint.X + summ * endWidth, StartLines[j].lineGeometry.StartPoint.Y + summ * endHeight);                
                 StartLines[j].UpdateMyArrow();
                 StartLines[j].UpdateDoubleTouch();
             }
@@ -394,7 +394,7 @@ namespace editor
                         }
                         break;
                 }
-                EndLines[j].lineGeometry.EndPoint = new Point(EndLines[j].lineGeometry.EndPoint.X + summ * endWith, EndLines[j].lineGeometry.EndPoint.Y + summ * endHeight);
+                EndLines[j].lineGeometry.EndPoint = new Point(EndLines[j].lineGeometry.EndPoint.X + summ * endWidth, EndLines[j].lineGeometry.EndPoint.Y + summ * endHeight);
                 EndLines[j].UpdateMyArrow();
                 EndLines[j].UpdateDoubleTouch();
             }
@@ -410,20 +410,20 @@ namespace editor
                 // Each end is computed from the current opposite end toward the box centre, and
                 // the start is computed first; the end then aims from the new start, so swapping
                 // the two steps changes the result.
-                geometryDraw = new LineGeometryMy(StartLines[i].lineGeometry.EndPoint, new Point(Canvas.GetLeft(StartLines[i].statrtConrolRes) + StartLines[i].statrtConrolRes.ActualWidth / 2, Canvas.GetTop(StartLines[i].statrtConrolRes) + StartLines[i].statrtConrolRes.ActualHeight / 2));
-                StartLines[i].lineGeometry.StartPoint = CulculatePoint(
-                    new Point(Canvas.GetLeft(StartLines[i].statrtConrolRes), Canvas.GetTop(StartLines[i].statrtConrolRes)),
-                    StartLines[i].statrtConrolRes.ActualWidth,
-                    StartLines[i].statrtConrolRes.ActualHeight,
+                geometryDraw = new LineGeometryMy(StartLines[i].lineGeometry.EndPoint, new Point(Canvas.GetLeft(StartLines[i].startControl) + StartLines[i].startControl.ActualWidth / 2, Canvas.GetTop(StartLines[i].startControl) + StartLines[i].startControl.ActualHeight / 2));
+                StartLines[i].lineGeometry.StartPoint = CalculatePoint(
+                    new Point(Canvas.GetLeft(StartLines[i].startControl), Canvas.GetTop(StartLines[i].startControl)),
+                    StartLines[i].startControl.ActualWidth,
+                    StartLines[i].startControl.ActualHeight,
                     geometryDraw,
                     ref StartLines[i].lineGeometryStartPosition
                     );
 
-                geometryDraw = new LineGeometryMy(StartLines[i].lineGeometry.StartPoint, new Point(Canvas.GetLeft(StartLines[i].endConrolRes) + StartLines[i].endConrolRes.ActualWidth / 2, Canvas.GetTop(StartLines[i].endConrolRes) + StartLines[i].endConrolRes.ActualHeight / 2));
-                StartLines[i].lineGeometry.EndPoint = CulculatePoint(
-                    new Point(Canvas.GetLeft(StartLines[i].endConrolRes), Canvas.GetTop(StartLines[i].endConrolRes)),
-                    StartLines[i].endConrolRes.ActualWidth,
-                    StartLines[i].endConrolRes.ActualHeight,
+                geometryDraw = new LineGeometryMy(StartLines[i].lineGeometry.StartPoint, new Point(Canvas.GetLeft(StartLines[i].endControl) + StartLines[i].endControl.ActualWidth / 2, Canvas.GetTop(StartLines[i].endControl) + StartLines[i].endControl.ActualHeight / 2));
+                StartLines[i].lineGeometry.EndPoint = CalculatePoint(
+                    new Point(Canvas.GetLeft(StartLines[i].endControl), Canvas.GetTop(StartLines[i].endControl)),
+                    StartLines[i].endControl.ActualWidth,
+                    StartLines[i].endControl.ActualHeight,
                     geometryDraw,
                     ref StartLines[i].lineGeometryEndPosition
                     );               
@@ -432,20 +432,20 @@ namespace editor
             // the result is the same but costs an extra pass.
             for (int i = 0; i < EndLines.Count; i++)
             {
-                geometryDraw = new LineGeometryMy(EndLines[i].lineGeometry.EndPoint, new Point(Canvas.GetLeft(EndLines[i].statrtConrolRes) + EndLines[i].statrtConrolRes.ActualWidth / 2, Canvas.GetTop(EndLines[i].statrtConrolRes) + EndLines[i].statrtConrolRes.ActualHeight / 2));
-                EndLines[i].lineGeometry.StartPoint = CulculatePoint(
-                    new Point(Canvas.GetLeft(EndLines[i].statrtConrolRes), Canvas.GetTop(EndLines[i].statrtConrolRes)),
-                    EndLines[i].statrtConrolRes.ActualWidth,
-                    EndLines[i].statrtConrolRes.ActualHeight,
+                geometryDraw = new LineGeometryMy(EndLines[i].lineGeometry.EndPoint, new Point(Canvas.GetLeft(EndLines[i].startControl) + EndLines[i].startControl.ActualWidth / 2, Canvas.GetTop(EndLines[i].startControl) + EndLines[i].startControl.ActualHeight / 2));
+                EndLines[i].lineGeometry.StartPoint = CalculatePoint(
+                    new Point(Canvas.GetLeft(EndLines[i].startControl), Canvas.GetTop(EndLines[i].startControl)),
+                    EndLines[i].startControl.ActualWidth,
+                    EndLines[i].startControl.ActualHeight,
                     geometryDraw,
                     ref EndLines[i].lineGeometryStartPosition
                     );
 
-                geometryDraw = new LineGeometryMy(EndLines[i].lineGeometry.StartPoint, new Point(Canvas.GetLeft(EndLines[i].endConrolRes) + EndLines[i].endConrolRes.ActualWidth / 2, Canvas.GetTop(EndLines[i].endConrolRes) + EndLines[i].endConrolRes.ActualHeight / 2));
-                EndLines[i].lineGeometry.EndPoint = CulculatePoint(
-                    new Point(Canvas.GetLeft(EndLines[i].endConrolRes), Canvas.GetTop(EndLines[i].endConrolRes)),
-                    EndLines[i].endConrolRes.ActualWidth,
-                    EndLines[i].endConrolRes.ActualHeight,
+                geometryDraw = new LineGeometryMy(EndLines[i].lineGeometry.StartPoint, new Point(Canvas.GetLeft(EndLines[i].endControl) + EndLines[i].endControl.ActualWidth / 2, Canvas.GetTop(EndLines[i].endControl) + EndLines[i].endControl.ActualHeight / 2));
+                EndLines[i].lineGeometry.EndPoint = CalculatePoint(
+                    new Point(Canvas.GetLeft(EndLines[i].endControl), Canvas.GetTop(EndLines[i].endControl)),
+                    EndLines[i].endControl.ActualWidth,
+                    EndLines[i].endControl.ActualHeight,
                     geometryDraw,
                     ref EndLines[i].lineGeometryEndPosition
                     );
@@ -466,14 +466,14 @@ namespace editor
                 {
                     // Boxes are compared by their ParentMy container, not by the TextBlockRect
                     // itself, so two boxes sharing a container would count as linked.
-                    if (targetThumb.StartLines[i].endConrolRes == linkedTextBlockRect.ParentMy)
+                    if (targetThumb.StartLines[i].endControl == linkedTextBlockRect.ParentMy)
                     {
                         return true;
                     }
                 }
                 for (int i = 0; i < targetThumb.EndLines.Count; i++)
                 {
-                    if (targetThumb.EndLines[i].statrtConrolRes == linkedTextBlockRect.ParentMy)
+                    if (targetThumb.EndLines[i].startControl == linkedTextBlockRect.ParentMy)
                     {
                         return true;
                     }
