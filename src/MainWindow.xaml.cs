@@ -200,13 +200,13 @@ namespace editor
                 ContentControl contentControl = this.canvas1.Children[j] as ContentControl;
                 if (contentControl != null)
                 {
-                    TextBlockRect test_tt = contentControl.Content as TextBlockRect;
-                    if (test_tt != null)
+                    TextBlockRect textBlockRect = contentControl.Content as TextBlockRect;
+                    if (textBlockRect != null)
                     {
-                        if (test_tt.BufTextBox != null)
+                        if (textBlockRect.BufTextBox != null)
                         {
-                            canvas1.Children.Remove(test_tt.BufTextBox);
-                            test_tt.BufTextBox = null;
+                            canvas1.Children.Remove(textBlockRect.BufTextBox);
+                            textBlockRect.BufTextBox = null;
                             // The child list has shrunk, so the bound is reread to keep j inside
                             // it.
                             i = canvas1.Children.Count;
@@ -268,14 +268,14 @@ namespace editor
         /// </summary>
         private void ElementSaveToFile(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.SaveFileDialog OFD = new System.Windows.Forms.SaveFileDialog();
-            OFD.Filter = "files (*.avg)|*.avg|files (*.)|*.*";
-            OFD.RestoreDirectory = true;
-            if (OFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+            saveFileDialog.Filter = "files (*.avg)|*.avg|files (*.)|*.*";
+            saveFileDialog.RestoreDirectory = true;
+            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                try
                 {
-                    SaveDiagram(OFD.FileName);
+                    SaveDiagram(saveFileDialog.FileName);
                 }
                 catch (System.Exception error)
                 {
@@ -289,7 +289,7 @@ namespace editor
         /// type, plus every arrow it starts or ends. Each arrow therefore appears twice, under both
         /// of its blocks. The loop skips child 0, which is a Path.
         /// </summary>
-        void SaveDiagram(string name_F)
+        void SaveDiagram(string fileName)
         {
             XDocument XDoc = new XDocument();
             var library = new XElement("library"); //Новый новый элемент
@@ -305,28 +305,28 @@ namespace editor
                 {
 
 
-                    TextBlockRect test_tt2 = contentControl.Content as TextBlockRect;
-                    if (test_tt2 != null)
+                    TextBlockRect textBlockRect = contentControl.Content as TextBlockRect;
+                    if (textBlockRect != null)
                     {
 
                         var Node = new XElement("TextBlockRect");
 
                         //Сохранение родителя
-                        Node.Add(new XElement("ParentLeft", Canvas.GetLeft(test_tt2.ParentMy)));
-                        Node.Add(new XElement("ParentTop", Canvas.GetTop(test_tt2.ParentMy)));
+                        Node.Add(new XElement("ParentLeft", Canvas.GetLeft(textBlockRect.ParentMy)));
+                        Node.Add(new XElement("ParentTop", Canvas.GetTop(textBlockRect.ParentMy)));
                         // The actual size is saved, and on load it becomes the fixed Width and
                         // Height of the restored block.
-                        Node.Add(new XElement("ParentActualHeight", test_tt2.ParentMy.ActualHeight));
-                        Node.Add(new XElement("ParentActualWidth", test_tt2.ParentMy.ActualWidth));
-                        Node.Add(new XElement("ParentTextMy", test_tt2.TextMy));
-                        Node.Add(new XElement("ParentTypeObject", test_tt2.typeObject));
+                        Node.Add(new XElement("ParentActualHeight", textBlockRect.ParentMy.ActualHeight));
+                        Node.Add(new XElement("ParentActualWidth", textBlockRect.ParentMy.ActualWidth));
+                        Node.Add(new XElement("ParentTextMy", textBlockRect.TextMy));
+                        Node.Add(new XElement("ParentTypeObject", textBlockRect.typeObject));
 
                        // Сохранение дочерних
 
                         XElement StartLines = new XElement("StartLines");
-                        for (int m = 0; m < test_tt2.StartLines.Count; m++)
+                        for (int m = 0; m < textBlockRect.StartLines.Count; m++)
                         {
-                            ArrowGeometry temp = test_tt2.StartLines[m];
+                            ArrowGeometry temp = textBlockRect.StartLines[m];
                             XElement subelement = new XElement("Arrow",
                                 new XElement("ArrowType", temp.typeArrow),
                                 new XElement("StartPointX", temp.lineGeometry.StartPoint.X),
@@ -342,9 +342,9 @@ namespace editor
                         { Node.Add(StartLines); }
                         
                         XElement EndLines = new XElement("EndLines");
-                        for (int m = 0; m < test_tt2.EndLines.Count; m++)
+                        for (int m = 0; m < textBlockRect.EndLines.Count; m++)
                         {
-                            ArrowGeometry temp = test_tt2.EndLines[m];
+                            ArrowGeometry temp = textBlockRect.EndLines[m];
                             XElement subelement = new XElement("Arrow",
                                 new XElement("ArrowType", temp.typeArrow),
                                 new XElement("StartPointX", temp.lineGeometry.StartPoint.X),
@@ -379,7 +379,7 @@ namespace editor
                 }
             }
 
-            XDoc.Save(name_F);
+            XDoc.Save(fileName);
         }
 
         /// <summary>
@@ -426,14 +426,14 @@ namespace editor
         /// </summary>
         private void SaveToImage(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.SaveFileDialog OFD = new System.Windows.Forms.SaveFileDialog();
-            OFD.Filter = "files (*.png)|*.png|files (*.)|*.*";
-            OFD.RestoreDirectory = true;
-            if (OFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+            saveFileDialog.Filter = "files (*.png)|*.png|files (*.)|*.*";
+            saveFileDialog.RestoreDirectory = true;
+            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 try
                 {
-                    SaveCanvasToFile(this.canvas1, OFD.FileName);
+                    SaveCanvasToFile(this.canvas1, saveFileDialog.FileName);
                 }
                 catch (System.Exception error)
                 {
@@ -447,14 +447,14 @@ namespace editor
         /// </summary>
         private void ElementOpenFromFile(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog OFD = new System.Windows.Forms.OpenFileDialog();
-            OFD.RestoreDirectory = true;
-            OFD.Filter = "files (*.avg)|*.avg|files (*.)|*.*";
-            if (OFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+            openFileDialog.RestoreDirectory = true;
+            openFileDialog.Filter = "files (*.avg)|*.avg|files (*.)|*.*";
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 try
                 {
-                    LoadFile(OFD.FileName);
+                    LoadFile(openFileDialog.FileName);
                 }
                 catch (System.Exception error)
                 {
@@ -464,7 +464,7 @@ namespace editor
         }
 
         //Загрузка файла
-        void LoadFile(string name_F)
+        void LoadFile(string fileName)
         {
             XDocument xDoc;
             XmlReaderSettings readerSettings = new XmlReaderSettings();
@@ -472,7 +472,7 @@ namespace editor
             // entities or other files.
             readerSettings.DtdProcessing = DtdProcessing.Prohibit;
             readerSettings.XmlResolver = null;
-            using (XmlReader reader = XmlReader.Create(name_F, readerSettings))
+            using (XmlReader reader = XmlReader.Create(fileName, readerSettings))
             {
                 xDoc = XDocument.Load(reader);
             }
@@ -644,14 +644,14 @@ namespace editor
                 if (resutl == System.Windows.Forms.DialogResult.Yes)
                 {
                     
-                    System.Windows.Forms.SaveFileDialog OFD = new System.Windows.Forms.SaveFileDialog();
-                    OFD.Filter = "files (*.avg)|*.avg";
-                    OFD.RestoreDirectory = true;
-                    if (OFD.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
+                    saveFileDialog.Filter = "files (*.avg)|*.avg";
+                    saveFileDialog.RestoreDirectory = true;
+                    if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                     {
                         try
                         {
-                            SaveDiagram(OFD.FileName);
+                            SaveDiagram(saveFileDialog.FileName);
                         }
                         catch (System.Exception error)
                         {
@@ -806,39 +806,39 @@ namespace editor
                     ContentControl contentControl = e.Source as ContentControl;
                     if (contentControl != null)
                     {
-                        TextBlockRect test_tt2 = contentControl.Content as TextBlockRect;
-                        for (int i = 0; i < test_tt2.StartLines.Count; i++)
+                        TextBlockRect textBlockRect = contentControl.Content as TextBlockRect;
+                        for (int i = 0; i < textBlockRect.StartLines.Count; i++)
                         {
                             //Удаление в зависимости от типа
-                            if (test_tt2.StartLines[i].isDashLine)
-                                this.connectorsDash.Children.Remove(test_tt2.StartLines[i].lineGeometry);
+                            if (textBlockRect.StartLines[i].isDashLine)
+                                this.connectorsDash.Children.Remove(textBlockRect.StartLines[i].lineGeometry);
                             else
-                                this.connectors.Children.Remove(test_tt2.StartLines[i].lineGeometry);
+                                this.connectors.Children.Remove(textBlockRect.StartLines[i].lineGeometry);
 
-                            if(test_tt2.StartLines[i].isDoubleTouch)
+                            if(textBlockRect.StartLines[i].isDoubleTouch)
                             {
-                                connectors.Children.Remove(test_tt2.StartLines[i].lineGeometry);
-                                connectors.Children.Remove(test_tt2.StartLines[i].streamGeometryDoubleTouch);
+                                connectors.Children.Remove(textBlockRect.StartLines[i].lineGeometry);
+                                connectors.Children.Remove(textBlockRect.StartLines[i].streamGeometryDoubleTouch);
                             }
-                            this.connectors.Children.Remove(test_tt2.StartLines[i].streamGeometry);
-                            (test_tt2.StartLines[i].endControl.Content as TextBlockRect)?.EndLines.Remove(test_tt2.StartLines[i]);
+                            this.connectors.Children.Remove(textBlockRect.StartLines[i].streamGeometry);
+                            (textBlockRect.StartLines[i].endControl.Content as TextBlockRect)?.EndLines.Remove(textBlockRect.StartLines[i]);
                         }
 
-                        for (int i = 0; i < test_tt2.EndLines.Count; i++)
+                        for (int i = 0; i < textBlockRect.EndLines.Count; i++)
                         {
 
-                            if (test_tt2.EndLines[i].isDashLine)
-                                this.connectorsDash.Children.Remove(test_tt2.EndLines[i].lineGeometry);
+                            if (textBlockRect.EndLines[i].isDashLine)
+                                this.connectorsDash.Children.Remove(textBlockRect.EndLines[i].lineGeometry);
                             else
-                                this.connectors.Children.Remove(test_tt2.EndLines[i].lineGeometry);
+                                this.connectors.Children.Remove(textBlockRect.EndLines[i].lineGeometry);
 
-                            if (test_tt2.EndLines[i].isDoubleTouch)
+                            if (textBlockRect.EndLines[i].isDoubleTouch)
                             {
-                                connectors.Children.Remove(test_tt2.EndLines[i].lineGeometry);
-                                connectors.Children.Remove(test_tt2.EndLines[i].streamGeometryDoubleTouch);
+                                connectors.Children.Remove(textBlockRect.EndLines[i].lineGeometry);
+                                connectors.Children.Remove(textBlockRect.EndLines[i].streamGeometryDoubleTouch);
                             }
-                            this.connectors.Children.Remove(test_tt2.EndLines[i].streamGeometry);
-                            (test_tt2.EndLines[i].startControl.Content as TextBlockRect)?.StartLines.Remove(test_tt2.EndLines[i]);
+                            this.connectors.Children.Remove(textBlockRect.EndLines[i].streamGeometry);
+                            (textBlockRect.EndLines[i].startControl.Content as TextBlockRect)?.StartLines.Remove(textBlockRect.EndLines[i]);
                         }
                         canvas1.Children.Remove(contentControl);
                     }

@@ -102,13 +102,13 @@ namespace editor
         /// Only items whose Content is a TextBlockRect have attached lines. Any other content is
         /// resized without touching lines.
         /// </summary>
-        private void SetLinePoints(ContentControl designerItem, double p, double p_2, Point HandledPoint, string p_3, Point WidthHeight)
+        private void SetLinePoints(ContentControl designerItem, double endWidth, double endHeight, Point HandledPoint, string position, Point WidthHeight)
         {
             TextBlockRect textBlockRect = designerItem.Content as TextBlockRect;
             if (textBlockRect != null)
             {
 
-                textBlockRect.setLinePoints(p, p_2, HandledPoint, p_3, WidthHeight);
+                textBlockRect.setLinePoints(endWidth, endHeight, HandledPoint, position, WidthHeight);
 
             }
         }

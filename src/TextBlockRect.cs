@@ -293,10 +293,7 @@ namespace editor
                 String dobST = StartLines[j].lineGeometryStartPosition;
                 //означает координаты присоединения
                 Point pPositionRect = new Point(StartLines[j].lineGeometry.StartPoint.X, StartLines[j].lineGeometry.StartPoint.Y);
-                // A fresh copy of position is switched on each pass so the loop never keeps a
-                // value from an earlier iteration.
-                string chect = position; // иначе мы запомним положение, если цикл  выполнится 2раза
-                switch (chect)
+                switch (position)
                 {
                     case "top":
                         switch (dobST)
@@ -353,8 +350,7 @@ namespace editor
                 String dobST = EndLines[j].lineGeometryEndPosition;
                 //точка присоединения
                 Point pPositionRect = new Point(EndLines[j].lineGeometry.EndPoint.X, EndLines[j].lineGeometry.EndPoint.Y);
-                string chect = position; // иначе мы запомним положение, если цикл  выполнится 2раза
-                switch (chect)
+                switch (position)
                 {
                     case "top":
                         switch (dobST)
