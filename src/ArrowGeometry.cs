@@ -68,7 +68,6 @@ namespace editor
          internal void UpdateMyArrow()
         {
            
-            Vector lineGeometryStartEndPosition = lineGeometry.EndPoint - lineGeometry.StartPoint;
             // The arguments are passed as (dx, dy), not (dy, dx), so the angle is measured from
             // the +Y axis. A line pointing straight down gives 0 degrees, and one pointing right
             // gives 90.

@@ -226,23 +226,22 @@ namespace editor
             DeselectAll();
             DeleteTextBoxes();
             
-            redactor = new TextBlockRect();
             // The block is remembered here because the KeyDown handler only receives the TextBox
             // as its sender.
             redactor = (TextBlockRect)sender;
-            ((TextBlockRect)sender).BufTextBox = new TextBox();
-            ((TextBlockRect)sender).BufTextBox.KeyDown += InText_KeyDown;
-            ((TextBlockRect)sender).BufTextBox.Text = ((TextBlockRect)sender).TextMy;
-            ((TextBlockRect)sender).BufTextBox.TextWrapping = TextWrapping.Wrap;
-            ((TextBlockRect)sender).BufTextBox.Width = ((TextBlockRect)sender).ActualWidth + 2;
-            ((TextBlockRect)sender).BufTextBox.Height = ((TextBlockRect)sender).ActualHeight + 2;
-            ((TextBlockRect)sender).BufTextBox.SelectionStart = ((TextBlockRect)sender).BufTextBox.Text.Length;
-            Canvas.SetLeft(((TextBlockRect)sender).BufTextBox, Canvas.GetLeft(((TextBlockRect)sender).ParentMy) - 1);
-            Canvas.SetTop(((TextBlockRect)sender).BufTextBox, Canvas.GetTop(((TextBlockRect)sender).ParentMy) - 1);
-            canvas1.Children.Add(((TextBlockRect)sender).BufTextBox);
+            redactor.BufTextBox = new TextBox();
+            redactor.BufTextBox.KeyDown += InText_KeyDown;
+            redactor.BufTextBox.Text = redactor.TextMy;
+            redactor.BufTextBox.TextWrapping = TextWrapping.Wrap;
+            redactor.BufTextBox.Width = redactor.ActualWidth + 2;
+            redactor.BufTextBox.Height = redactor.ActualHeight + 2;
+            redactor.BufTextBox.SelectionStart = redactor.BufTextBox.Text.Length;
+            Canvas.SetLeft(redactor.BufTextBox, Canvas.GetLeft(redactor.ParentMy) - 1);
+            Canvas.SetTop(redactor.BufTextBox, Canvas.GetTop(redactor.ParentMy) - 1);
+            canvas1.Children.Add(redactor.BufTextBox);
             // Focus is deferred to ContextIdle so the new TextBox is in the visual tree and laid
             // out before it takes keyboard focus.
-            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, (Action)delegate { Keyboard.Focus(((TextBlockRect)sender).BufTextBox); });
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, (Action)delegate { Keyboard.Focus(redactor.BufTextBox); });
         }
 
         /// <summary>
@@ -294,7 +293,6 @@ namespace editor
             XDocument XDoc = new XDocument();
             var library = new XElement("library"); //Новый новый элемент
             XDoc.Add(library); // Добавить в Root элемент
-            Save save_item = new Save();
             int i = canvas1.Children.Count;
             for (int j = 1; j < i; j++)
             {
@@ -538,7 +536,7 @@ namespace editor
                             };
                     foreach (var TextB2 in query2)
                         {
-                            ArrowGeometry TempGeom = new ArrowGeometry(new Point((double)TextB2.StartPointX, (double)TextB2.StartPointY), new Point((double)TextB2.EndPointX, (double)TextB2.EndPointY), System.Windows.Media.FillRule.Nonzero);
+                            ArrowGeometry TempGeom = new ArrowGeometry(new Point(TextB2.StartPointX, TextB2.StartPointY), new Point(TextB2.EndPointX, TextB2.EndPointY), System.Windows.Media.FillRule.Nonzero);
                             // The type picks the group, and so the stroke style: solid and
                             // double-touch lines go to connectors, dashed lines to connectorsDash.
                             if (TextB2.TypeArrow == "Arrow")

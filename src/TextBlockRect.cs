@@ -143,8 +143,6 @@ namespace editor
         /* Изменить координаты линий, связанных с вершиной на messageX, messageY*/
         internal void UpdateLinks(double messageX, double messageY)
         {
-            // Tx and Ty are read but not used afterwards.
-            double Tx = Canvas.GetLeft(this), Ty = Canvas.GetTop(this);
             for (int i = 0; i < StartLines.Count; i++)
             {
                 StartLines[i].lineGeometry.StartPoint = new Point(StartLines[i].lineGeometry.StartPoint.X + messageX, StartLines[i].lineGeometry.StartPoint.Y + messageY);                
@@ -163,7 +161,6 @@ namespace editor
         private Point CalculatePoint(Point pPositionRect, double controlWidth, double controlHeight, LineGeometryMy lineGeometry, ref string position)
         {
             Point newStartPoint = new Point();
-            Vector normal = lineGeometry.EndPoint - lineGeometry.StartPoint;
             // The angle is Atan2(dx, dy), arguments swapped, so it is measured from the +Y axis
             // (screen down): 0 means straight down, ±180 straight up, positive when the far point
             // lies to the right. Example: from (0,0) to (10,10) gives 45.
