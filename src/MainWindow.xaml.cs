@@ -27,7 +27,7 @@ namespace editor
         /// <summary>
         /// Canvas position of the press that selected an item in cursor mode.
         /// </summary>
-        Point darg;
+        Point dragStart;
         bool isAddNewLink = false;
         //Вспомогательная переменная редактирования
         TextBlockRect redactor;
@@ -634,12 +634,12 @@ namespace editor
             //Создать новый элемент
             if (this.canvas1.Children.Count > 2)
             {
-                System.Windows.Forms.DialogResult resutl = System.Windows.Forms.MessageBox.Show("Вы хотите сохранить элементы?", "Создание поля для рисования",
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show("Вы хотите сохранить элементы?", "Создание поля для рисования",
                        System.Windows.Forms.MessageBoxButtons.YesNoCancel);
                 // Если кнопка Yes, то производим операции сохранения
-                if (resutl == System.Windows.Forms.DialogResult.Cancel)
+                if (result == System.Windows.Forms.DialogResult.Cancel)
                     return;
-                if (resutl == System.Windows.Forms.DialogResult.Yes)
+                if (result == System.Windows.Forms.DialogResult.Yes)
                 {
                     
                     System.Windows.Forms.SaveFileDialog saveFileDialog = new System.Windows.Forms.SaveFileDialog();
@@ -720,7 +720,7 @@ namespace editor
                     Selector.SetIsSelected(control, true);
                     // A press on an item in cursor mode selects only that item and closes any open
                     // editor.
-                    darg = new Point(e.GetPosition(canvas1).X, e.GetPosition(canvas1).Y);
+                    dragStart = e.GetPosition(canvas1);
 
                 }
                 // A press on empty canvas clears the selection and closes editors.

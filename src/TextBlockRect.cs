@@ -55,10 +55,10 @@ namespace editor
             set { SetValue(TextProperty, value); }
         }
 
-        public TextBlockRect(String type, System.Windows.Input.MouseButtonEventHandler fg)
+        public TextBlockRect(String type, System.Windows.Input.MouseButtonEventHandler mouseLeftButtonDown)
             : this()
         {
-            this.MouseLeftButtonDown += fg;
+            this.MouseLeftButtonDown += mouseLeftButtonDown;
             // The template is looked up by the type name in application resources; an unknown name
             // gives a null template and the control shows nothing.
             Template = System.Windows.Application.Current.Resources[type] as ControlTemplate;
